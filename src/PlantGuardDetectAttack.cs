@@ -1,0 +1,31 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class PlantGuardDetectAttack : NetworkBehaviour
+{
+	private PlantGuard plantGuard;
+
+	private void Start()
+	{
+		this.plantGuard = base.GetComponentInParent<PlantGuard>();
+	}
+
+	[ServerCallback]
+	private void OnTriggerStay(Collider other)
+	{
+		if (!NetworkServer.active)
+		{
+			return;
+		}
+		// Trigger colliders are ignored, so only solid player bodies count, not other detection
+		// volumes.
+		if (other.isTrigger)
+		{
+			return;
+		}
+		if (other.CompareTag("Player"))
+		{
+			this.plantGuard.SetAttack(other.gameObject);
+		}
+	}
+}

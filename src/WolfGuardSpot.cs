@@ -1,0 +1,29 @@
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+public class WolfGuardSpot : NetworkBehaviour
+{
+	WolfGuard wolfGuard;
+
+	/* Unity Function */
+	void Start ()
+	{
+		wolfGuard = GetComponentInParent<WolfGuard> ();
+	}
+
+	[ServerCallback]
+	void OnTriggerStay (Collider other)
+	{
+		if (NetworkServer.active == false) {
+			return;
+		}
+
+		if (other.isTrigger == true) {
+			return;
+		}
+
+		if (other.CompareTag ("Player")) {
+			wolfGuard.SetSpot (other.gameObject);
+		}
+	}
+}
