@@ -102,7 +102,7 @@ public class AIGargoyleCure : NetworkBehaviour
         if (CheckCurrentAnimatorState("Cure") &&
                 !aiEffect.CheckStun())
         {
-            CallRpcPlayCureHitSound();
+            RpcPlayCureHitSound();
             return true;
         }
         return false;

@@ -297,7 +297,7 @@ public class AIGargoyleDiveAttack : NetworkBehaviour
         }
         // Clients find the target by name, so the name must be unique and identical on server and
         // clients.
-        CallRpcDiveAttack(takeDamagePlayer.name);
+        RpcDiveAttack(takeDamagePlayer.name);
     }
 
     [ClientRpc]

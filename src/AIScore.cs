@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+/// <summary>
+/// Kill count of a computer-controlled fighter, the AI twin of PlayerScore's kills.
+/// </summary>
+public class AIScore : NetworkBehaviour
+{
+    [SyncVar]
+    int kill;
+
+    public override void PreStartClient()
+    {
+        kill = 0;
+    }
+
+    public void AddKill()
+    {
+        kill = kill + 1;
+    }
+}
