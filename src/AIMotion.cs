@@ -113,13 +113,14 @@ public class AIMotion : NetworkBehaviour
     }
 
     /// <summary>
-    /// Runs from the threat the AI has just turned to face: the destination lies fleeDistance behind
-    /// it.
+    /// Runs from the threat the AI has just turned to face: it turns its back on it and heads
+    /// fleeDistance away.
     /// </summary>
     public void SetMotionFlee()
     {
         aiBehavior = AIBehavior.Flee;
-        navMeshAgent.SetDestination(transform.position - transform.forward * fleeDistance);
+        transform.rotation = Quaternion.LookRotation(-transform.forward);
+        navMeshAgent.SetDestination(transform.position + transform.forward * fleeDistance);
     }
 
     public void SetMotionOrientation(bool isOrientation)
