@@ -9,22 +9,10 @@ public class Scratch : Play
     public Scratch(ITestOutputHelper o) { this.o = o; }
 
     [Fact]
-    public void Flee()
+    public void Dive()
     {
-        GameObject joker = Arena.AIJoker(new Vector3(0f, 0f, 4f), 180f);
-        Skill(joker, 1);
-        joker.GetComponent<AIJokerTeleport>().castSkillProbability = 10;
-        joker.GetComponent<AIJokerAttack>().aimCheckRange = 0.1f;
+        GameObject gargoyle = AIGargoyle(new Vector3(0f, 0f, 10f), 180f, 0);
         GameObject target = Target("Target", Vector3.zero);
-        JokerTests_Wall();
-        RunUntil(() => Behavior(joker) == AIBehavior.Attack, 1f);
-        target.transform.position = new Vector3(0f, 0f, 2f);
-        for (int i = 0; i < 80; i++) { Engine.Step(); if (true) o.WriteLine($"{Time.time:0.00} {Behavior(joker)} pos={joker.transform.position} fwd={joker.transform.forward} tt={Engine.Inspect<float>(joker.GetComponent<AIJokerTeleport>(), "skillTimer"):0.0} dest={joker.GetComponent<NavMeshAgent>().remainingDistance:0.0} stop={Engine.Inspect<bool>(joker.GetComponent<AIMotion>(), "isNavMeshAgentStoped")} lock={Engine.Inspect<bool>(joker.GetComponent<AIJokerAttack>(), "isTargetLocked")} h={Health(target)} {Engine.Errors.Count}"); }
-    }
-    static void JokerTests_Wall()
-    {
-        GameObject wall = new GameObject("Wall");
-        wall.transform.position = new Vector3(0f, 1f, 10f);
-        Arena.Add<BoxCollider>(wall, b => b.size = new Vector3(10f, 4f, 1f));
+        for (int i = 0; i < 80; i++) { Engine.Step(); string st = ""; foreach (var n in new[]{"Idle","Move","Fly","Landing","DiveAttack","Attack"}) if (InState(gargoyle, n)) st = n; o.WriteLine($"{Time.time:0.00} {Behavior(gargoyle)} {st} pos={gargoyle.transform.position} h={Health(target)} trig={gargoyle.GetComponent<CapsuleCollider>().isTrigger} {Engine.Errors.Count} {(Engine.Errors.Count > 0 ? Engine.Errors[0].ToString() : "")}"); }
     }
 }
