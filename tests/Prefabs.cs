@@ -138,6 +138,7 @@ public static class Prefabs
     public static GameObject Orge(Vector3 position, float yaw)
     {
         GameObject orge = Unit("Orge", position, yaw, OrgeController());
+        Add<PlayerSetup>(orge);
         PlayerParts(orge, 4f);
         Add<OrgeController>(orge, c => { c.rayLength = 100f; c.targetTouchRadius = 1.5f; c.preSkillWithinRadius = 1f; c.preSkillHoldInterval = 0.3f; c.avatarInterval = 5f; c.slingerInterval = 5f; c.midgetInterval = 5f; });
         Add<OrgeAttack>(orge, a => { a.orgeAttackSound = Clip("Punch"); a.attackDamage = 15; a.attackRadius = 2f; a.attackAngle = 120f; });
