@@ -22,7 +22,7 @@ public static class Arena
         GameObject child = new GameObject(name);
         child.transform.SetParent(parent.transform);
         child.transform.localPosition = localPosition;
-        child.transform.localRotation = Quaternion.Yaw(yaw);
+        child.transform.localRotation = Quaternion.Euler(0f, yaw, 0f);
         return child;
     }
 
@@ -53,7 +53,7 @@ public static class Arena
     {
         GameObject go = new GameObject(name) { tag = tag };
         go.transform.position = position;
-        go.transform.rotation = Quaternion.Yaw(yaw);
+        go.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
         Add<CapsuleCollider>(go, c => c.center = new Vector3(0f, 1f, 0f));
         Add<Rigidbody>(go, r => { r.useGravity = false; r.drag = 8f; });
         Add<AudioSource>(go);

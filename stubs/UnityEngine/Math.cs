@@ -45,8 +45,6 @@ namespace UnityEngine
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
         /// <summary>Degrees between two vectors; 0 when either is (nearly) zero.</summary>
         public static float Angle(Vector3 from, Vector3 to)
@@ -126,11 +124,14 @@ namespace UnityEngine
             return new Quaternion((m02 + m20) / s2, (m12 + m21) / s2, 0.25f * s2, (m10 - m01) / s2);
         }
 
-        /// <summary>Rotation by degrees about the y axis (host helper for laying out a scene).</summary>
-        public static Quaternion Yaw(float degrees)
+        /// <summary>Rotation by degrees about z, then x, then y, as Unity composes Euler angles.</summary>
+        public static Quaternion Euler(float x, float y, float z) => Axis(y, 1) * Axis(x, 0) * Axis(z, 2);
+
+        private static Quaternion Axis(float degrees, int axis)
         {
             double half = degrees * Math.PI / 360.0;
-            return new Quaternion(0, (float)Math.Sin(half), 0, (float)Math.Cos(half));
+            float s = (float)Math.Sin(half);
+            return new Quaternion(axis == 0 ? s : 0f, axis == 1 ? s : 0f, axis == 2 ? s : 0f, (float)Math.Cos(half));
         }
     }
 

@@ -41,7 +41,6 @@ namespace UnityEngine.Networking
         private object[] lastPassed;
 
         public bool isServer => NetworkServer.active;
-        public bool isClient => true;
         public bool isLocalPlayer => Engine.LocalPlayer != null && Engine.LocalPlayer == gameObject;
 
         public virtual void PreStartClient() { }

@@ -5,10 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>Marks a non-public field that Instantiate copies, as Unity's inspector does.</summary>
-    [AttributeUsage(AttributeTargets.Field)]
-    public class SerializeField : Attribute { }
-
     public class Object
     {
         internal bool destroyed;
@@ -31,7 +27,7 @@ namespace UnityEngine
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
         public override string ToString() => name;
 
-        /// <summary>Copies a GameObject with its children and components (public and [SerializeField] fields), named "name(Clone)".</summary>
+        /// <summary>Copies a GameObject with its children and components (their public fields), named "name(Clone)".</summary>
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
@@ -53,7 +49,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool started;
-        internal bool isAsset;
 
         public string tag = "Untagged";
         public int layer;
@@ -108,20 +103,6 @@ namespace UnityEngine
             return default;
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            T found = GetComponent<T>();
-            if (found != null)
-                return found;
-            foreach (Transform child in transform.children)
-            {
-                found = child.gameObject.GetComponentInChildren<T>();
-                if (found != null)
-                    return found;
-            }
-            return default;
-        }
-
         /// <summary>The first active object with this name.</summary>
         public static GameObject Find(string name) => Engine.Find(name);
     }
@@ -138,7 +119,6 @@ namespace UnityEngine
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
     }
 
     public class Transform : Component
