@@ -163,7 +163,7 @@ public class AIFighterTests : Play
         GameObject target = Target("Target", Vector3.zero);
         Run(0.1f);
         RunUntil(() => orge.GetComponent<AIOrgeSlinger>().CheckSlingering(), 2f);
-        Assert.Equal(150, Engine.Inspect<int>(orge.GetComponent<AIHealth>(), "maxHealth"));
+        Assert.Equal(150, orge.GetComponent<AIHealth>().maxHealth);
         RunUntil(() => Count("Sling(Clone)") == 1, 2f);
         RunUntil(() => Health(target) < 100, 2f);
         Assert.Equal(86, Health(target));

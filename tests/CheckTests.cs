@@ -37,6 +37,36 @@ public class CheckTests : Play
     }
 
     [Fact]
+    public void DragonFireIsStoppedByABlock()
+    {
+        Dragon(Vector3.zero);
+        Target("Owner", new Vector3(0f, 0f, -2f));
+        GameObject warrior = Target("Warrior", new Vector3(0f, 0f, 6f), 180f, Holding("Warrior", "IsBlocking", "Block"));
+        Arena.Add<WarriorBlock>(warrior);
+        Run(0.1f);
+        warrior.GetComponent<Animator>().SetTrigger("IsBlocking");
+        RunUntil(() => Count("DragonFire(Clone)") == 1, 2f);
+        GameObject fire = GameObject.Find("DragonFire(Clone)");
+        RunUntil(() => fire == null, 3f);
+        Assert.Equal(100, Health(warrior));
+    }
+
+    [Fact]
+    public void CuringPlayerGargoyleIgnoresAPhysicalHit()
+    {
+        GameObject gargoyle = Target("Gargoyle", Vector3.zero, 0f, Holding("Gargoyle", "IsCuring", "Cure"));
+        Arena.Add<GargoyleCure>(gargoyle, c => c.cureHitSound = Clip("CureHit"));
+        GameObject orge = AIOrge(new Vector3(0f, 0f, 4f), 180f, 1);
+        orge.GetComponent<AIOrgeSlinger>().castSkillProbability = 0;
+        Run(0.1f);
+        gargoyle.GetComponent<Animator>().SetTrigger("IsCuring");
+        RunUntil(() => InState(orge, "Attack"), 3f);
+        Run(0.5f);
+        Assert.Equal(100, Health(gargoyle));
+        Assert.Equal("CureHit", gargoyle.GetComponent<AudioSource>().clip.name);
+    }
+
+    [Fact]
     public void BlockingWarriorTakesNoDamageFromABounceBallOrASling()
     {
         GameObject warrior = Target("Warrior", new Vector3(0f, 0f, 6f), 180f, Holding("Warrior", "IsBlocking", "Block"));
