@@ -149,15 +149,23 @@ public static class Arena
         Add<AISkill>(go, s => { s.arcaneCircleEffects = Circles(go); s.skillMaxSlot = 3; });
     }
 
+    /// <summary>The archers' animator: attack and the three skills, each with its animation event.</summary>
+    public static RuntimeAnimatorController ArcherAnimator() => Controller("Archer")
+        .AddTrigger("IsAttacking", "Attack", "Idle", "Move").AddState("Attack", 0.5f, "Idle", ("Shoot", 0.2f))
+        .AddTrigger("IsMultiAttacking", "MultiAttack", "Idle", "Move").AddState("MultiAttack", 0.5f, "Idle", ("MultiShoot", 0.2f))
+        .AddTrigger("IsDeadAiming", "DeadAim", "Idle", "Move").AddState("DeadAim", 0.6f, "Idle", ("DeadAim", 0.3f))
+        .AddTrigger("IsVenomousAttacking", "VenomousAttack", "Idle", "Move").AddState("VenomousAttack", 0.5f, "Idle", ("VenomousShoot", 0.2f));
+
+    /// <summary>The jokers' animator: bounce attack, duplicate and bombing, each with its animation event.</summary>
+    public static RuntimeAnimatorController JokerAnimator() => Controller("Joker")
+        .AddTrigger("IsAttacking", "Attack", "Idle", "Move").AddState("Attack", 0.6f, "Idle", ("BounceAttack", 0.3f))
+        .AddTrigger("IsDuplicating", "Duplicate", "Idle", "Move").AddState("Duplicate", 0.5f, "Idle", ("Duplicate", 0.3f))
+        .AddTrigger("IsBombing", "Bombing", "Idle", "Move").AddState("Bombing", 0.6f, "Idle", ("CastBombing", 0.3f));
+
     /// <summary>The local player's Archer: tap a unit to shoot, hold to move, drag from self to cast the slot's skill.</summary>
     public static GameObject Archer(Vector3 position, float yaw)
     {
-        var controller = Controller("Archer")
-            .AddTrigger("IsAttacking", "Attack", "Idle", "Move").AddState("Attack", 0.5f, "Idle", ("Shoot", 0.2f))
-            .AddTrigger("IsMultiAttacking", "MultiAttack", "Idle", "Move").AddState("MultiAttack", 0.5f, "Idle", ("MultiShoot", 0.2f))
-            .AddTrigger("IsDeadAiming", "DeadAim", "Idle", "Move").AddState("DeadAim", 0.6f, "Idle", ("DeadAim", 0.3f))
-            .AddTrigger("IsVenomousAttacking", "VenomousAttack", "Idle", "Move").AddState("VenomousAttack", 0.5f, "Idle", ("VenomousShoot", 0.2f));
-        GameObject archer = Unit("Archer", position, yaw, controller);
+        GameObject archer = Unit("Archer", position, yaw, ArcherAnimator());
         Add<PlayerSetup>(archer);
         PlayerParts(archer);
         GameObject shootPoint = Child(archer, "ShootPoint", new Vector3(0f, 1f, 0.9f));
@@ -174,11 +182,7 @@ public static class Arena
     /// <summary>The AI Joker: spots, aims and throws bounce balls, flees from players close by and casts its slot's skill.</summary>
     public static GameObject AIJoker(Vector3 position, float yaw)
     {
-        var controller = Controller("Joker")
-            .AddTrigger("IsAttacking", "Attack", "Idle", "Move").AddState("Attack", 0.6f, "Idle", ("BounceAttack", 0.3f))
-            .AddTrigger("IsDuplicating", "Duplicate", "Idle", "Move").AddState("Duplicate", 0.5f, "Idle", ("Duplicate", 0.3f))
-            .AddTrigger("IsBombing", "Bombing", "Idle", "Move").AddState("Bombing", 0.6f, "Idle", ("CastBombing", 0.3f));
-        GameObject joker = Unit("AIJoker", position, yaw, controller);
+        GameObject joker = Unit("AIJoker", position, yaw, JokerAnimator());
         AIParts(joker, "AIJoker");
         GameObject shootPoint = Child(joker, "ShootPoint", new Vector3(0f, 1f, 0.9f));
         GameObject ball = BounceBallPrefab(8);

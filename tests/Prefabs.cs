@@ -23,12 +23,7 @@ public static class Prefabs
 
     public static GameObject AIArcher(Vector3 position, float yaw, int slot = 0)
     {
-        var controller = Controller("Archer")
-            .AddTrigger("IsAttacking", "Attack", "Idle", "Move").AddState("Attack", 0.5f, "Idle", ("Shoot", 0.2f))
-            .AddTrigger("IsMultiAttacking", "MultiAttack", "Idle", "Move").AddState("MultiAttack", 0.5f, "Idle", ("MultiShoot", 0.2f))
-            .AddTrigger("IsDeadAiming", "DeadAim", "Idle", "Move").AddState("DeadAim", 0.6f, "Idle", ("DeadAim", 0.3f))
-            .AddTrigger("IsVenomousAttacking", "VenomousAttack", "Idle", "Move").AddState("VenomousAttack", 0.5f, "Idle", ("VenomousShoot", 0.2f));
-        GameObject archer = Unit("AIArcher", position, yaw, controller);
+        GameObject archer = Unit("AIArcher", position, yaw, ArcherAnimator());
         AIParts(archer, "AIArcher");
         Skill(archer, slot);
         GameObject shootPoint = Shoot(archer);
@@ -150,11 +145,7 @@ public static class Prefabs
 
     public static GameObject Joker(Vector3 position, float yaw)
     {
-        var controller = Controller("Joker")
-            .AddTrigger("IsAttacking", "Attack", "Idle", "Move").AddState("Attack", 0.6f, "Idle", ("BounceAttack", 0.3f))
-            .AddTrigger("IsDuplicating", "Duplicate", "Idle", "Move").AddState("Duplicate", 0.5f, "Idle", ("Duplicate", 0.3f))
-            .AddTrigger("IsBombing", "Bombing", "Idle", "Move").AddState("Bombing", 0.6f, "Idle", ("CastBombing", 0.3f));
-        GameObject joker = Unit("Joker", position, yaw, controller);
+        GameObject joker = Unit("Joker", position, yaw, JokerAnimator());
         Add<PlayerSetup>(joker);
         PlayerParts(joker);
         GameObject ball = BounceBallPrefab(10);
