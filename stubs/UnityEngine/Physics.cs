@@ -136,7 +136,6 @@ namespace UnityEngine
         internal Collision(Collider other) { collider = other; }
 
         public Collider collider { get; }
-        public GameObject gameObject => collider.gameObject;
     }
 
     public class Rigidbody : Component
@@ -214,7 +213,7 @@ namespace UnityEngine
                 if (t >= 0f && t <= nearest)
                 {
                     nearest = t;
-                    hitInfo = new RaycastHit { point = ray.GetPoint(t), distance = t, collider = c };
+                    hitInfo = new RaycastHit { point = ray.GetPoint(t), collider = c };
                 }
             }
             return hitInfo.collider != null;
