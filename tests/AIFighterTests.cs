@@ -56,7 +56,6 @@ public class AIFighterTests : Play
         alchemist.GetComponent<AIAlchemistBomb>().castSkillProbability = 0;
         GameObject target = Target("Target", Vector3.zero);
         Run(0.1f);
-        alchemist.GetComponent<AIAlchemistAttack>().SetSpot(target);
         RunUntil(() => target.GetComponent<PlayerEffect>().CheckBleeding(), 4f);
         Assert.Equal(90, Health(target));
         RunUntil(() => Behavior(alchemist) == AIBehavior.Flee, 1f);
@@ -74,7 +73,6 @@ public class AIFighterTests : Play
         GameObject alchemist = AIAlchemist(new Vector3(0f, 0f, 8f), 180f, slot);
         GameObject target = Target("Target", Vector3.zero);
         Run(0.1f);
-        alchemist.GetComponent<AIAlchemistAttack>().SetSpot(target);
         RunUntil(() => Count(thrown) == 1, 2f);
         RunUntil(() => Health(target) < 100, 2f);
         Assert.Equal(100 - damage, Health(target));

@@ -76,6 +76,7 @@ public static class Prefabs
         Add<AIAlchemistBomb>(alchemist, a => { a.alchemistBombSound = Clip("Throw"); a.bombInstance = BombPrefab("Bomb", 15); a.shootPoint = shootPoint; a.daggerMeshRenderer = dagger; a.checkSkillInterval = 0.2f; a.bombCheckOffset = 0.8f; a.bombCheckRange = 15f; a.bombInterval = 5f; a.castSkillProbability = 10; });
         Add<AIAlchemistMolotov>(alchemist, a => { a.alchemistMolotovSound = Clip("Throw"); a.molotovInstance = BombPrefab("Molotov", 12); a.shootPoint = shootPoint; a.daggerMeshRenderer = dagger; a.checkSkillInterval = 0.2f; a.molotovCheckOffset = 0.8f; a.molotovCheckRange = 15f; a.molotovInterval = 5f; a.castSkillProbability = 10; });
         Add<AIAlchemistPotion>(alchemist, a => { a.alchemistPotionSound = Clip("Throw"); a.potionInstance = BombPrefab("Potion", 9); a.shootPoint = shootPoint; a.daggerMeshRenderer = dagger; a.checkSkillInterval = 0.2f; a.potionCheckOffset = 0.8f; a.potionCheckRange = 15f; a.potionInterval = 5f; a.castSkillProbability = 10; });
+        Trigger<AIAlchemistSpot>(alchemist, "Spot", 12f);
         Trigger<AIAlchemistDetectAttack>(alchemist, "DetectAttack", 1.8f);
         return alchemist;
     }
