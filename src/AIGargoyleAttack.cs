@@ -73,7 +73,15 @@ public class AIGargoyleAttack : NetworkBehaviour
             aiMotion.SetAIBehavior(AIBehavior.Patrol);
         else if ((assassinCloak != null && assassinCloak.CheckCloaking()) || (aiAssassinCloak != null && aiAssassinCloak.CheckCloaking()))
             aiMotion.SetAIBehavior(AIBehavior.Patrol);
-        else if (aiMotion.GetAIBehavior() == AIBehavior.Attack)
+        // It flees while its hardening is weak against the target's class, and fights again after.
+        else if (aiMotion.GetAIBehavior() == AIBehavior.Flee)
+        {
+            if (!aiGargoyleEvolve.CheckEvolveFlee())
+                aiMotion.SetAIBehavior(AIBehavior.Attack);
+        }
+        else if (aiGargoyleEvolve.CheckEvolveFlee())
+            aiMotion.SetMotionFlee();
+        else
             navMeshAgent.SetDestination(playerSpot.transform.position);
     }
 

@@ -9,16 +9,34 @@ public class AIHealth : NetworkBehaviour
 {
     public AudioClip hitSound;
     public int maxHealth;
+    public float cureHealthRate;            // Health restored a second while a gargoyle's Cure state plays
 
     AudioSource audioSource;
+    NetworkAnimator networkAnimator;
     AIEffect aiEffect;
     int health;
+    float cureHealth;
 
     public override void PreStartClient()
     {
         audioSource = GetComponent<AudioSource>();
+        networkAnimator = GetComponent<NetworkAnimator>();
         aiEffect = GetComponent<AIEffect>();
         health = maxHealth;
+    }
+
+    [ServerCallback]
+    void Update()
+    {
+        if (CheckDead() || !networkAnimator.animator.GetCurrentAnimatorStateInfo(0).IsName("Cure"))
+        {
+            return;
+        }
+
+        // Whole points are restored as the rate adds them up, never past maxHealth.
+        cureHealth += cureHealthRate * Time.deltaTime;
+        health = Mathf.Min(health + (int)cureHealth, maxHealth);
+        cureHealth -= (int)cureHealth;
     }
 
     /// <summary>
@@ -35,6 +53,18 @@ public class AIHealth : NetworkBehaviour
         if (health > 0)
         {
             return false;
+        }
+
+        // A gargoyle's cure and hardening end with it, as a player orge's forms do.
+        AIGargoyleCure aiGargoyleCure = GetComponent<AIGargoyleCure>();
+        AIGargoyleEvolve aiGargoyleEvolve = GetComponent<AIGargoyleEvolve>();
+        if (aiGargoyleCure != null)
+        {
+            aiGargoyleCure.LoseCure();
+        }
+        if (aiGargoyleEvolve != null && aiGargoyleEvolve.CheckEvolve())
+        {
+            aiGargoyleEvolve.LoseEvolveServer();
         }
 
         aiEffect.ClearEffects();

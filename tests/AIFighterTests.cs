@@ -107,10 +107,10 @@ public class AIFighterTests : Play
     }
 
     [Fact]
-    public void AIGargoyleCureBlocksAPhysicalHitAndEndsWhenHealthIsFull()
+    public void AIGargoyleCureBlocksAPhysicalHitHealsToFullAndFightsAgain()
     {
         GameObject gargoyle = AIGargoyle(new Vector3(0f, 0f, 3f), 180f, 1);
-        GameObject target = Target("Target", Vector3.zero);
+        Target("Target", Vector3.zero);
         Run(0.1f);
         gargoyle.GetComponent<AIHealth>().TakeDamage(40);
         RunUntil(() => InState(gargoyle, "Cure"), 2f);
@@ -120,12 +120,11 @@ public class AIFighterTests : Play
         orge.GetComponent<AIOrgeAttack>().SetSpot(gargoyle);
         RunUntil(() => InState(orge, "Attack"), 3f);
         Run(0.5f);
-        Assert.Equal(60, Health(gargoyle));
         Assert.Equal("CureHit", gargoyle.GetComponent<AudioSource>().clip.name);
-        // Nothing in this folder heals; the cure ends once something outside it fills the health.
-        Set(gargoyle.GetComponent<AIHealth>(), "health", 100);
+        Assert.True(Health(gargoyle) > 60);
+        RunUntil(() => Health(gargoyle) == 100, 5f);
         RunUntil(() => !InState(gargoyle, "Cure"), 1f);
-        Assert.Equal(AIBehavior.Patrol, Behavior(gargoyle));
+        RunUntil(() => Behavior(gargoyle) == AIBehavior.Attack, 1f);
     }
 
     [Fact]
@@ -140,6 +139,38 @@ public class AIFighterTests : Play
         Assert.Equal(physics ? 15 : 60, evolve.CheckGetEvolveDamage(true, 30));
         RunUntil(() => !evolve.CheckEvolve(), 4f);
         Assert.Equal(30, evolve.CheckGetEvolveDamage(true, 30));
+    }
+
+    [Fact]
+    public void AIGargoyleFleesATargetStrongAgainstItsHardeningUntilItEnds()
+    {
+        GameObject gargoyle = AIGargoyle(new Vector3(0f, 0f, 3f), 180f, 2);
+        AIGargoyleEvolve evolve = gargoyle.GetComponent<AIGargoyleEvolve>();
+        // With this run's hardening (magic), a target of a physical class is the strong one.
+        Target("Target", Vector3.zero);
+        RunUntil(() => evolve.CheckEvolve(), 2f);
+        Assert.True(evolve.CheckEvolveFlee());
+        RunUntil(() => Behavior(gargoyle) == AIBehavior.Flee, 0.1f);
+        Run(1f);
+        Assert.True(gargoyle.transform.position.z > 5f);
+        RunUntil(() => !evolve.CheckEvolve(), 4f);
+        RunUntil(() => Behavior(gargoyle) == AIBehavior.Attack, 0.1f);
+    }
+
+    [Theory]
+    [InlineData(1)]
+    [InlineData(2)]
+    public void AIGargoyleDeathEndsItsCureOrHardeningAtOnce(int slot)
+    {
+        GameObject gargoyle = AIGargoyle(new Vector3(0f, 0f, 3f), 180f, slot);
+        AIGargoyleEvolve evolve = gargoyle.GetComponent<AIGargoyleEvolve>();
+        Target("Target", Vector3.zero);
+        Run(0.1f);
+        gargoyle.GetComponent<AIHealth>().TakeDamage(40);
+        RunUntil(() => InState(gargoyle, "Cure") || evolve.CheckEvolve(), 2f);
+        gargoyle.GetComponent<AIHealth>().TakeDamage(100);
+        Assert.False(evolve.CheckEvolve());
+        Assert.Equal(slot == 1 ? AIBehavior.Patrol : AIBehavior.Attack, Behavior(gargoyle));
     }
 
     [Fact]

@@ -1,7 +1,6 @@
 // Test base: every test builds its own small arena on the engine stand-in and fails if game code threw.
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -81,8 +80,4 @@ public abstract class Play : IDisposable
     protected static bool InState(GameObject unit, string state) => unit.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName(state);
 
     protected static int Count(string name) => Engine.Objects.Count(o => o.name == name);
-
-    /// <summary>Writes a private field, standing in for game code outside this folder.</summary>
-    protected static void Set(object component, string field, object value) =>
-        component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, value);
 }

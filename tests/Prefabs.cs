@@ -91,6 +91,7 @@ public static class Prefabs
             .AddBool("IsCuring", true, "Cure", "Idle", "Move").AddBool("IsCuring", false, "Idle", "Cure");
         GameObject gargoyle = Unit("AIGargoyle", position, yaw, controller);
         AIParts(gargoyle, "AIGargoyle");
+        gargoyle.GetComponent<AIHealth>().cureHealthRate = 10f;
         Skill(gargoyle, slot);
         Add<AIGargoyleDiveAttack>(gargoyle, d => { d.diveAttackSound = Clip("Dive"); d.flySound = Clip("Fly"); d.flyHeight = 4f; d.attackRadius = 3f; d.attackAngle = 120f; d.diveStartDistance = 1.5f; d.smoothRate = 10f; d.flySpeed = 10f; d.diveAttackDamage = 30; d.checkSkillInterval = 0.2f; d.diveAttackMinDistance = 4f; d.diveAttackInterval = 5f; d.castSkillProbability = 10; });
         Add<AIGargoyleCure>(gargoyle, c => { c.cureHitSound = Clip("CureHit"); c.checkSkillInterval = 0.2f; c.cureInterval = 5f; c.castSkillProbability = 10; });
