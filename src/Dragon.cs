@@ -47,6 +47,10 @@ public class Dragon : NetworkBehaviour {
 	{
 		if (owner == string.Empty) {
 			owner = ownerGO.name;
+			// The owner is no longer held as a spot, so another player can be taken.
+			if (playerSpot == ownerGO) {
+				playerSpot = null;
+			}
 		}
 	}
 

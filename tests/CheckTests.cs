@@ -9,7 +9,13 @@ public class CheckTests : Play
     public void DragonTakesTheFirstPlayerAsOwnerAndBreathesFireAtTheOther()
     {
         GameObject dragon = Dragon(Vector3.zero);
-        GameObject owner = Target("Owner", new Vector3(0f, 0f, 2f));
+        GameObject owner = Target("Owner", new Vector3(0f, 0f, 15f));
+        Run(0.1f);
+        // The owner comes in through the spot range, then another player comes.
+        owner.transform.position = new Vector3(0f, 0f, 11f);
+        Run(0.1f);
+        owner.transform.position = new Vector3(0f, 0f, 2f);
+        Run(0.1f);
         GameObject other = Target("Other", new Vector3(6f, 0f, 0f));
         Run(0.1f);
         RunUntil(() => Health(other) < 100, 3f);
