@@ -102,7 +102,7 @@ public static class Arena
 
     public static GameObject BounceBallPrefab(int damage)
     {
-        GameObject ball = new GameObject("BounceBall");
+        GameObject ball = new GameObject("BounceBall") { layer = LayerMask.NameToLayer("Ignore Raycast") };
         Add<ParticleSystem>(ball, p => { p.startSpeed = 12f; p.startLifetime = 1.2f; });
         Add<SphereCollider>(ball, c => { c.isTrigger = true; c.radius = 0.3f; });
         Add<AudioSource>(ball);

@@ -114,12 +114,13 @@ public class AIMotion : NetworkBehaviour
 
     /// <summary>
     /// Runs from the threat the AI has just turned to face: it turns its back on it and heads
-    /// fleeDistance away.
+    /// fleeDistance away. The last step is forgotten, so Update does not turn it back along it.
     /// </summary>
     public void SetMotionFlee()
     {
         aiBehavior = AIBehavior.Flee;
         transform.rotation = Quaternion.LookRotation(-transform.forward);
+        lastPosition = transform.position;
         navMeshAgent.SetDestination(transform.position + transform.forward * fleeDistance);
     }
 

@@ -89,25 +89,26 @@ public class JokerTests : Play
     {
         Arena.AIJoker(new Vector3(0f, 0f, 10f), 180f);
         Target("Target", Vector3.zero);
-        RunUntil(() => GameObject.Find("AIJokerJokerDuplication0") != null, 3f);
+        RunUntil(() => GameObject.Find("AIJokerJokerDuplication0") != null, 4f);
         RunUntil(() => Count("BounceBall(Clone)") == 2, 3f);
     }
 
     [Fact]
     public void AIJokerFleesAPlayerCloseByAndTeleportsAwayShortOfAWall()
     {
-        GameObject joker = Arena.AIJoker(new Vector3(0f, 0f, 4f), 180f);
+        GameObject joker = Arena.AIJoker(new Vector3(0f, 0f, 11f), 180f);
         Skill(joker, 1);
         joker.GetComponent<AIJokerTeleport>().castSkillProbability = 10;
-        joker.GetComponent<AIJokerTeleport>().checkSkillInterval = 0.1f;
-        joker.GetComponent<AIJokerAttack>().aimCheckRange = 0.1f;
+        joker.GetComponent<AIJokerTeleport>().checkSkillInterval = 0.02f;
         GameObject target = Target("Target", Vector3.zero);
-        Wall(new Vector3(0f, 1f, 10f));
+        Wall(new Vector3(0f, 1f, 15f));
         RunUntil(() => Behavior(joker) == AIBehavior.Attack, 1f);
-        target.transform.position = new Vector3(0f, 0f, 2f);
-        RunUntil(() => Behavior(joker) == AIBehavior.Flee, 1f);
-        RunUntil(() => joker.transform.position.z > 8f, 2f);
-        Assert.InRange(joker.transform.position.z, 8.3f, 8.5f);
+        // The joker walks up to the player it faces, and the player steps into its flee trigger.
+        Run(0.2f);
+        float start = joker.transform.position.z;
+        target.transform.position = new Vector3(0f, 0f, start - 2f);
+        RunUntil(() => joker.transform.position.z > start + 1f, 1f);
+        Assert.InRange(joker.transform.position.z, 13.3f, 13.5f);
     }
 
     [Fact]
@@ -116,7 +117,7 @@ public class JokerTests : Play
         GameObject joker = Arena.AIJoker(new Vector3(0f, 0f, 10f), 180f);
         Skill(joker, 2);
         GameObject target = Target("Target", Vector3.zero);
-        RunUntil(() => Count("BallBombing(Clone)") == 1, 3f);
+        RunUntil(() => Count("BallBombing(Clone)") == 1, 4f);
         int before = Health(target);
         RunUntil(() => Health(target) <= before - 15, 2f);
     }

@@ -233,7 +233,7 @@ public static class Prefabs
 
     public static GameObject FireTotem(Vector3 position, string owner)
     {
-        GameObject spell = new GameObject("FireTotemSpell");
+        GameObject spell = new GameObject("FireTotemSpell") { layer = LayerMask.NameToLayer("Ignore Raycast") };
         Add<ParticleSystem>(spell, p => { p.startSpeed = 10f; p.startLifetime = 1.5f; });
         Add<SphereCollider>(spell, c => { c.isTrigger = true; c.radius = 0.3f; });
         Add<AudioSource>(spell);
@@ -247,7 +247,7 @@ public static class Prefabs
 
     public static GameObject DragonFirePrefab()
     {
-        GameObject fire = new GameObject("DragonFire");
+        GameObject fire = new GameObject("DragonFire") { layer = LayerMask.NameToLayer("Ignore Raycast") };
         Add<ParticleSystem>(fire, p => { p.startSpeed = 10f; p.startLifetime = 1.5f; });
         Add<SphereCollider>(fire, c => { c.isTrigger = true; c.radius = 0.4f; });
         Add<AudioSource>(fire);
