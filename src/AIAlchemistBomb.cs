@@ -51,9 +51,9 @@ public class AIAlchemistBomb : NetworkBehaviour
 
     void CheckBomb()
     {
-        // The poll stops when dead, after the skill slot changes, or when patrolling. SetSpot
-        // starts it again.
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        // The poll stops when the target is gone, when dead, after the skill slot changes, or
+        // when patrolling. SetSpot starts it again.
+        if (targetSpot == null || aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckBomb"))
             {

@@ -55,9 +55,9 @@ public class AIAlchemistPotion : NetworkBehaviour
 
     void CheckPotion()
     {
-        // The poll stops when dead, after the skill slot changes, or when patrolling. SetSpot
-        // starts it again.
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        // The poll stops when the target is gone, when dead, after the skill slot changes, or
+        // when patrolling. SetSpot starts it again.
+        if (targetSpot == null || aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckPotion"))
             {

@@ -296,16 +296,18 @@ public class AIEffect : NetworkBehaviour {
 			CancelInvoke ("Bleeding");
 		}
 
-		// A true result credits the bleed's owner with a kill and stops further ticks.
+		// A true result credits the bleed's owner, if still here, with a kill and stops further ticks.
 		if (aiHealth.TakeDamage (bleedingDamage)) {
 			GameObject ownerPlayer = GameObject.Find(bleedingOwner);
-			PlayerScore playerScore = ownerPlayer.GetComponent<PlayerScore> ();
-			AIScore aiScore = ownerPlayer.GetComponent<AIScore> ();
+			if (ownerPlayer != null) {
+				PlayerScore playerScore = ownerPlayer.GetComponent<PlayerScore> ();
+				AIScore aiScore = ownerPlayer.GetComponent<AIScore> ();
 
-			if (playerScore != null) {
-				playerScore.AddKill ();
-			} else {
-				aiScore.AddKill ();
+				if (playerScore != null) {
+					playerScore.AddKill ();
+				} else {
+					aiScore.AddKill ();
+				}
 			}
 
 			if (IsInvoking("Bleeding")) {

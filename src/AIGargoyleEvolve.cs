@@ -113,7 +113,9 @@ public class AIGargoyleEvolve : NetworkBehaviour
                 evolveTy == (int)GargoyleEvolveType.Magic)
         {
             // The material starts from the fade-in one and Evolving blends it toward the matching
-            // fade-out material.
+            // fade-out material; a reset still pending from the last hardening is dropped.
+            if (IsInvoking("ResetEvolveMaterial"))
+                CancelInvoke("ResetEvolveMaterial");
             meshRenderer.material = materialFadein;
             audioSource.clip = gargoyleEvolveSound;
             audioSource.Play();

@@ -11,7 +11,11 @@ public class AIScore : NetworkBehaviour
 
     public override void PreStartClient()
     {
-        kill = 0;
+        // A client joining a running match keeps the synced count.
+        if (isServer)
+        {
+            kill = 0;
+        }
     }
 
     public void AddKill()

@@ -15,10 +15,14 @@ public class AISkill : NetworkBehaviour
 
     public override void PreStartClient()
     {
-        skillSlot = 0;
-        if (arcaneCircleEffects[0].isStopped)
+        // A client joining a running match keeps the synced slot and shows its circle.
+        if (isServer)
         {
-            arcaneCircleEffects[0].Play();
+            skillSlot = 0;
+        }
+        if (arcaneCircleEffects[skillSlot].isStopped)
+        {
+            arcaneCircleEffects[skillSlot].Play();
         }
     }
 

@@ -111,10 +111,13 @@ public class BallBombing : NetworkBehaviour {
 
 	// Called in OnParticleCollision
 	void CheckAddKill() {
-		// No kill is credited when the owner is empty; otherwise the owner must have PlayerScore
-		// or AIScore.
+		// No kill is credited when the owner is empty or gone; otherwise the owner must have
+		// PlayerScore or AIScore.
 		if (owner != string.Empty) {
 			GameObject player = GameObject.Find(owner);
+			if (player == null) {
+				return;
+			}
 			PlayerScore playerScore = player.GetComponent<PlayerScore>();
 			AIScore aiScore = player.GetComponent<AIScore>();
 			if (playerScore != null) {

@@ -69,7 +69,7 @@ public class BounceBall : NetworkBehaviour
             return;
         }
 
-        if (bounceBallParticles.Length == 0)
+        if (bounceBallEffect.GetParticles(bounceBallParticles) == 0)
         {
             return;
         }
@@ -151,18 +151,21 @@ public class BounceBall : NetworkBehaviour
         }
         else if (other.GetComponent<PlantGuard>() != null)
         {
-            // Summoned guards end the ball on hit but do not set isExpired on the server.
+            // Summoned guards end the ball on hit, as a player or AI does.
             other.GetComponent<PlantGuard>().SetExpired(1);
+            isExpired = true;
             RpcTriggerEnter();
         }
         else if (other.GetComponent<WolfGuard>() != null)
         {
             other.GetComponent<WolfGuard>().SetExpired(1);
+            isExpired = true;
             RpcTriggerEnter();
         }
         else if (other.GetComponent<BearGuard>() != null)
         {
             other.GetComponent<BearGuard>().SetExpired(1);
+            isExpired = true;
             RpcTriggerEnter();
         }
         else
@@ -172,6 +175,7 @@ public class BounceBall : NetworkBehaviour
             if (jokerDup != null && owner != jokerDup.GetOwner())
             {
                 jokerDup.SetExpired();
+                isExpired = true;
                 RpcTriggerEnter();
             }
         }
@@ -205,6 +209,10 @@ public class BounceBall : NetworkBehaviour
         if (owner != string.Empty)
         {
             GameObject obj = GameObject.Find(owner);
+            if (obj == null)
+            {
+                return;
+            }
             PlayerScore playerScore = obj.GetComponent<PlayerScore>();
             AIScore aiScore = obj.GetComponent<AIScore>();
             if (playerScore != null)

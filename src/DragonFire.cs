@@ -50,12 +50,12 @@ public class DragonFire : NetworkBehaviour {
 			return;
 		}
 
-		if (dragonFireParticles.Length == 0) {
+		if (dragonFireEffect.GetParticles (dragonFireParticles) == 0) {
 			return;
 		}
 
 		// Once the fire has hit, later contacts are ignored. The exception is a countered fire,
-		// which may hit again on its way back.
+		// which may hit once more on its way back.
 		if (isExpired && !isCountered) {
 			return;
 		}
@@ -70,6 +70,7 @@ public class DragonFire : NetworkBehaviour {
 		}
 
 		isExpired = true;
+		isCountered = false;
 		Vector3 offset = transform.forward * collideOffset;
 		var point = transform.TransformPoint (dragonFireParticles[0].position);
 		// The contact point is pulled back along forward for the counter and block checks. For
@@ -179,6 +180,9 @@ public class DragonFire : NetworkBehaviour {
 		if(owner != string.Empty)
 		{
 			GameObject ownerPlayer = GameObject.Find(owner);
+			if (ownerPlayer == null) {
+				return;
+			}
 			PlayerScore playerScore = ownerPlayer.GetComponent<PlayerScore> ();
 			AIScore aiScore = ownerPlayer.GetComponent<AIScore> ();
 

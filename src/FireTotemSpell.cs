@@ -50,11 +50,11 @@ public class FireTotemSpell : NetworkBehaviour
         if (other.isTrigger == true)
             return;
 
-        if (fireTotemParticles.Length == 0)
+        if (fireTotemEffect.GetParticles(fireTotemParticles) == 0)
             return;
 
-        // After a hit, later contacts are ignored, but a countered fireball stays live and can hit
-        // again.
+        // After a hit, later contacts are ignored, but a countered fireball stays live for one more
+        // hit.
         if (isExpired == true && isCountered == false)
             return;
 
@@ -67,6 +67,7 @@ public class FireTotemSpell : NetworkBehaviour
             return;
 
         isExpired = true;
+        isCountered = false;
 
         Vector3 frontOffset = transform.forward * collideOffset;
         // Impact point is the particle's world position pulled back by collideOffset along the
@@ -174,6 +175,8 @@ public class FireTotemSpell : NetworkBehaviour
         if (owner != string.Empty)
         {
             GameObject character = GameObject.Find(owner);
+            if (character == null)
+                return;
             PlayerScore characterScore = character.GetComponent<PlayerScore>();
             AIScore aICharacterScore = character.GetComponent<AIScore>();
             if (characterScore != null)

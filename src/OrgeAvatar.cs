@@ -14,6 +14,7 @@ public class OrgeAvatar : NetworkBehaviour
     AudioSource audioSource;
     PlayerSkill playerSkill;
     OrgeMidget orgeMidget;
+    OrgeSlinger orgeSlinger;
 
     [SyncVar (hook = "OnHookAvatar")]
     bool isAvataring;
@@ -23,11 +24,12 @@ public class OrgeAvatar : NetworkBehaviour
         audioSource = GetComponent <AudioSource> ();
         playerSkill = GetComponent <PlayerSkill> ();
         orgeMidget = GetComponent <OrgeMidget> ();
+        orgeSlinger = GetComponent <OrgeSlinger> ();
     }
 
     void Update ()
     {
-        if (isAvataring || (playerSkill.GetSkillSlot () == 0 && !orgeMidget.CheckMidget ())) {
+        if (isAvataring || (playerSkill.GetSkillSlot () == 0 && !orgeMidget.CheckMidget () && !orgeSlinger.CheckSlinger ())) {
             Avataring ();
         }
     }
@@ -48,6 +50,10 @@ public class OrgeAvatar : NetworkBehaviour
     [Command]
     void CmdSetAvatar (bool isAvatar)
     {
+        // A repeated command would scale health again, so only a change of form is taken.
+        if (isAvataring == isAvatar) {
+            return;
+        }
         isAvataring = isAvatar;
         GetComponent <PlayerHealth> ().SetOrgeAvatarHealth (isAvatar, avatarHealthFactor);
     }

@@ -18,6 +18,7 @@ public class OrgeMidget : NetworkBehaviour
 	private AudioSource audioSource;
 	private PlayerSkill playerSkill;
 	private OrgeSlinger orgeSlinger;
+	private OrgeAvatar orgeAvatar;
 
 	[SyncVar(hook = "OnHookMidget")]
 	private bool isMidgeting = false;
@@ -27,15 +28,16 @@ public class OrgeMidget : NetworkBehaviour
 		audioSource = GetComponent<AudioSource>();
 		playerSkill = GetComponent<PlayerSkill>();
 		orgeSlinger = GetComponent<OrgeSlinger>();
+		orgeAvatar = GetComponent<OrgeAvatar>();
 	}
 
 	/// <summary>
-	/// Runs while shrunk, or while skill slot 2 is selected and the enlarge skill is off, so the
+	/// Runs while shrunk, or while skill slot 2 is selected and the other forms are off, so the
 	/// scale eases back to one after shrinking ends.
 	/// </summary>
 	private void Update()
 	{
-		if (isMidgeting || (playerSkill.GetSkillSlot() == 2 && !orgeSlinger.CheckSlinger()))
+		if (isMidgeting || (playerSkill.GetSkillSlot() == 2 && !orgeSlinger.CheckSlinger() && !orgeAvatar.CheckAvatar()))
 		{
 			Midgeting();
 		}

@@ -22,6 +22,7 @@ public class OrgeSlinger : NetworkBehaviour
 	private AudioSource audioSource;
 	private PlayerSkill playerSkill;
 	private OrgeAvatar orgeAvatar;
+	private OrgeMidget orgeMidget;
 
 	[SyncVar(hook = "OnHookSlinger")]
 	private bool isSlingering = false;
@@ -31,13 +32,14 @@ public class OrgeSlinger : NetworkBehaviour
 		audioSource = GetComponent<AudioSource>();
 		playerSkill = GetComponent<PlayerSkill>();
 		orgeAvatar = GetComponent<OrgeAvatar>();
+		orgeMidget = GetComponent<OrgeMidget>();
 	}
 
 	private void Update()
 	{
-		// Runs while enlarged, or while skill slot 1 is selected and the avatar skill is off, so
+		// Runs while enlarged, or while skill slot 1 is selected and the other forms are off, so
 		// the scale eases back after enlarging ends.
-		if (isSlingering || (playerSkill.GetSkillSlot() == 1 && !orgeAvatar.CheckAvatar()))
+		if (isSlingering || (playerSkill.GetSkillSlot() == 1 && !orgeAvatar.CheckAvatar() && !orgeMidget.CheckMidget()))
 		{
 			Slingering();
 		}
@@ -61,6 +63,11 @@ public class OrgeSlinger : NetworkBehaviour
 	[Command]
 	void CmdSetSlinger(bool isSlinger)
 	{
+		// A repeated command would scale health again, so only a change of form is taken.
+		if (isSlingering == isSlinger)
+		{
+			return;
+		}
 		isSlingering = isSlinger;
 		// Health changes only on the server, with the same factor for both directions, so turning
 		// on and off stay paired.

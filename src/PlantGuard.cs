@@ -333,10 +333,14 @@ public class PlantGuard : NetworkBehaviour
 
 	private void CheckAddKill()
 	{
-		// The owner object must exist under this name, and it must carry PlayerScore or AIScore.
+		// An owner that is gone gets no kill; one that is found must carry PlayerScore or AIScore.
 		if (this.owner != string.Empty)
 		{
 			GameObject gameObject = GameObject.Find(this.owner);
+			if (gameObject == null)
+			{
+				return;
+			}
 			PlayerScore component = gameObject.GetComponent<PlayerScore>();
 			AIScore component2 = gameObject.GetComponent<AIScore>();
 			if (component != null)

@@ -218,13 +218,15 @@ public class PlayerEffect : NetworkBehaviour {
 	{
 		if (playerHealth.TakeDamage (bleedingDamage)) {
 			GameObject ownerPlayer = GameObject.Find(bleedingOwner);
-			PlayerScore playerScore = ownerPlayer.GetComponent<PlayerScore> ();
-			AIScore aiScore = ownerPlayer.GetComponent<AIScore> ();
+			if (ownerPlayer != null) {
+				PlayerScore playerScore = ownerPlayer.GetComponent<PlayerScore> ();
+				AIScore aiScore = ownerPlayer.GetComponent<AIScore> ();
 
-			if (playerScore != null) {
-				playerScore.AddKill ();
-			} else {
-				aiScore.AddKill ();
+				if (playerScore != null) {
+					playerScore.AddKill ();
+				} else {
+					aiScore.AddKill ();
+				}
 			}
 
 			if (IsInvoking("Bleeding")) {

@@ -27,9 +27,13 @@ public class PlayerScore : NetworkBehaviour
 		audioSource = GetComponent<AudioSource>();
 
 		// 設定
-		kill = 0;
-		dead = 0;
-		gold = 1;
+		// (on the server: a client joining a running match keeps the synced scores)
+		if (isServer)
+		{
+			kill = 0;
+			dead = 0;
+			gold = 1;
+		}
 	}
 
 	// 增加死亡數

@@ -38,15 +38,19 @@ public class PlayerSkill : NetworkBehaviour
 		smoothSkillCoolDownAlpha = 0f;
 
 		// 初始技能值設成 0
-		skillSlot = 0;
+		// (on the server: a client joining a running match keeps the synced slot and its circle)
+		if (isServer)
+		{
+			skillSlot = 0;
+		}
 
 		// 設定技能準備好 = false
 		isSkillReady = false;
 
 		// arcane circle 效果 - 加一個光圈效果
-		if (arcaneCircleEffects[0].isStopped)
+		if (arcaneCircleEffects[skillSlot].isStopped)
 		{
-			arcaneCircleEffects[0].Play();
+			arcaneCircleEffects[skillSlot].Play();
 		}
 	}
 

@@ -205,6 +205,10 @@ public class QuakeTotem : NetworkBehaviour
         if(owner != string.Empty)
         {
             GameObject ownerObj = GameObject.Find(owner);
+            if (ownerObj == null)
+            {
+                return;
+            }
             PlayerScore playerScore = ownerObj.GetComponent<PlayerScore>();
             AIScore aiScore = ownerObj.GetComponent<AIScore>();
             if (playerScore != null)

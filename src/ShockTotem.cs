@@ -158,10 +158,17 @@ public class ShockTotem : NetworkBehaviour
 
     /// <summary>
     /// Cursed targets take double the evolve-adjusted damage, so 10 becomes 20. A kill credits the
-    /// owner, clears the beam and stops the repeat. A target that is already dead only stops it.
+    /// owner, clears the beam and stops the repeat. A target that is already dead or gone only
+    /// stops it.
     /// </summary>
     void TakeShockDamage()
     {
+        if (shockTargetServer == null)
+        {
+            ClearShock();
+            return;
+        }
+
         PlayerHealth pHealth = shockTargetServer.GetComponent<PlayerHealth>();
         AIHealth aiHealth = shockTargetServer.GetComponent<AIHealth>();
 
@@ -186,15 +193,18 @@ public class ShockTotem : NetworkBehaviour
                 if (pHealth.TakeDamage(pEffect != null && pEffect.CheckCurse() ? damage * 2 : damage))
                 {
                     GameObject ownerObj = GameObject.Find(owner);
-                    PlayerScore playerScore = ownerObj.GetComponent<PlayerScore>();
-                    AIScore aiScore = ownerObj.GetComponent<AIScore>();
-                    if (playerScore != null)
+                    if (ownerObj != null)
                     {
-                        playerScore.AddKill();
-                    }
-                    else
-                    {
-                        aiScore.AddKill();
+                        PlayerScore playerScore = ownerObj.GetComponent<PlayerScore>();
+                        AIScore aiScore = ownerObj.GetComponent<AIScore>();
+                        if (playerScore != null)
+                        {
+                            playerScore.AddKill();
+                        }
+                        else
+                        {
+                            aiScore.AddKill();
+                        }
                     }
                     RpcShockTarget(string.Empty);
                     if (IsInvoking("TakeShockDamage"))
@@ -220,15 +230,18 @@ public class ShockTotem : NetworkBehaviour
                 if (aiHealth.TakeDamage(aiEffect != null && aiEffect.CheckCurse() ? damage * 2 : damage))
                 {
                     GameObject ownerObj = GameObject.Find(owner);
-                    PlayerScore playerScore = ownerObj.GetComponent<PlayerScore>();
-                    AIScore aiScore = ownerObj.GetComponent<AIScore>();
-                    if (playerScore != null)
+                    if (ownerObj != null)
                     {
-                        playerScore.AddKill();
-                    }
-                    else
-                    {
-                        aiScore.AddKill();
+                        PlayerScore playerScore = ownerObj.GetComponent<PlayerScore>();
+                        AIScore aiScore = ownerObj.GetComponent<AIScore>();
+                        if (playerScore != null)
+                        {
+                            playerScore.AddKill();
+                        }
+                        else
+                        {
+                            aiScore.AddKill();
+                        }
                     }
                     RpcShockTarget(string.Empty);
                     if (IsInvoking("TakeShockDamage"))

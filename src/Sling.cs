@@ -190,6 +190,10 @@ public class Sling : NetworkBehaviour
 			// Kill credit goes to PlayerScore when present, otherwise to AIScore on the owner's
 			// object.
 			GameObject ownerInstance = GameObject.Find(owner);
+			if (ownerInstance == null)
+			{
+				return;
+			}
 			PlayerScore playerScore = ownerInstance.GetComponent<PlayerScore>();
 			AIScore aiScore = ownerInstance.GetComponent<AIScore>();
 			if (playerScore != null)

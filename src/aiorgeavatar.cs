@@ -15,6 +15,7 @@ public class AIOrgeAvatar : NetworkBehaviour
     private AIEffect aiEffect; 
     private AISkill aiSkill; 
     private AIOrgeMidget aiOrgeMidget; 
+    private AIOrgeSlinger aiOrgeSlinger; 
  
     public Vector3 avatarScale; 
     public float avatarDuration; 
@@ -42,6 +43,7 @@ public class AIOrgeAvatar : NetworkBehaviour
         aiEffect = GetComponent<AIEffect>(); 
         aiSkill = GetComponent<AISkill>(); 
         aiOrgeMidget = GetComponent<AIOrgeMidget>(); 
+        aiOrgeSlinger = GetComponent<AIOrgeSlinger>(); 
  
         // The timer starts full, so the first check after spawning can already cast without
         // waiting a whole interval.
@@ -52,9 +54,9 @@ public class AIOrgeAvatar : NetworkBehaviour
     { 
         skillTimer += Time.deltaTime; 
  
-        // Easing back to normal size runs only while slot 0 is selected and the midget form is
-        // off, so this component does not override the midget's scale.
-        if (isAvataring || (aiSkill.GetSkillSlot() == 0 && !aiOrgeMidget.CheckMidgeting())) 
+        // Easing back to normal size runs only while slot 0 is selected and the other forms are
+        // off, so this component does not override their scale.
+        if (isAvataring || (aiSkill.GetSkillSlot() == 0 && !aiOrgeMidget.CheckMidgeting() && !aiOrgeSlinger.CheckSlingering())) 
         { 
             Avataring(); 
         } 

@@ -15,6 +15,7 @@ public class AIOrgeMidget : NetworkBehaviour
     private AIEffect aiEffect; 
     private AISkill aiSkill; 
     private AIOrgeSlinger aiOrgeSlinger; 
+    private AIOrgeAvatar aiOrgeAvatar; 
  
     public Vector3 midgetScale; 
     public float midgetDuration; 
@@ -47,6 +48,7 @@ public class AIOrgeMidget : NetworkBehaviour
         aiEffect = GetComponent<AIEffect>(); 
         aiSkill = GetComponent<AISkill>(); 
         aiOrgeSlinger = GetComponent<AIOrgeSlinger>(); 
+        aiOrgeAvatar = GetComponent<AIOrgeAvatar>(); 
  
         skillTimer = midgetInterval; 
     } 
@@ -55,9 +57,9 @@ public class AIOrgeMidget : NetworkBehaviour
     { 
         skillTimer += Time.deltaTime; 
  
-        // Easing back to normal size runs only while slot 2 is selected and the slinger form is
-        // off, so the two components do not fight over localScale.
-        if (isMidgeting || (aiSkill.GetSkillSlot() == 2 && !aiOrgeSlinger.CheckSlingering())) 
+        // Easing back to normal size runs only while slot 2 is selected and the other forms are
+        // off, so the components do not fight over localScale.
+        if (isMidgeting || (aiSkill.GetSkillSlot() == 2 && !aiOrgeSlinger.CheckSlingering() && !aiOrgeAvatar.CheckAvataring())) 
         { 
             Midgeting(); 
         } 

@@ -15,6 +15,7 @@ public class AIOrgeSlinger : NetworkBehaviour
     private AIEffect aiEffect; 
     private AISkill aiSkill; 
     private AIOrgeAvatar aiOrgeAvatar; 
+    private AIOrgeMidget aiOrgeMidget; 
  
     public GameObject slingInstance; 
     public Transform shootPoint; 
@@ -46,6 +47,7 @@ public class AIOrgeSlinger : NetworkBehaviour
         aiEffect = GetComponent<AIEffect>(); 
         aiSkill = GetComponent<AISkill>(); 
         aiOrgeAvatar = GetComponent<AIOrgeAvatar>(); 
+        aiOrgeMidget = GetComponent<AIOrgeMidget>(); 
  
         // The timer starts full, so the first check can cast at once.
         skillTimer = slingerInterval; 
@@ -55,9 +57,9 @@ public class AIOrgeSlinger : NetworkBehaviour
     { 
         skillTimer += Time.deltaTime; 
  
-        // Easing back to normal size runs only while slot 1 is selected and the avatar form is
+        // Easing back to normal size runs only while slot 1 is selected and the other forms are
         // off.
-        if (isSlingering || (aiSkill.GetSkillSlot() == 1 && !aiOrgeAvatar.CheckAvataring())) 
+        if (isSlingering || (aiSkill.GetSkillSlot() == 1 && !aiOrgeAvatar.CheckAvataring() && !aiOrgeMidget.CheckMidgeting())) 
         { 
             Slingering(); 
         } 
