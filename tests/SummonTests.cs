@@ -106,6 +106,22 @@ public class SummonTests : Play
     }
 
     [Fact]
+    public void OrgeKeepsItsSlingerSizeWhenTheSlotMovesOnToTheAvatar()
+    {
+        GameObject orge = Local(Orge(Vector3.zero, 0f));
+        Run(0.1f);
+        orge.GetComponent<PlayerSkill>().ChangeSkill();
+        Run(0.1f);
+        Hold(orge.transform.position, 0.4f);
+        Release();
+        orge.GetComponent<PlayerSkill>().ChangeSkill();
+        orge.GetComponent<PlayerSkill>().ChangeSkill();
+        Run(1f);
+        Assert.True(orge.GetComponent<OrgeSlinger>().CheckSlinger());
+        Assert.InRange(orge.transform.localScale.x, 1.19f, 1.2f);
+    }
+
+    [Fact]
     public void OrgeMidgetRunsFaster()
     {
         GameObject orge = Local(Orge(Vector3.zero, 0f));
@@ -153,6 +169,9 @@ public class SummonTests : Play
         Assert.Equal(100, Health(far));
         Assert.Equal(100, Health(cultist));
         Assert.True(GameObject.Find("CultistShockTotem0").GetComponent<ShockTotem>().shockTotemEffect.isPlaying);
+        // The locked target leaves: the shock lets it go and takes the next one.
+        Object.Destroy(near);
+        RunUntil(() => Health(far) < 100, 2f);
     }
 
     [Fact]
@@ -167,5 +186,24 @@ public class SummonTests : Play
         Assert.Equal(90, Health(near));
         Assert.Equal(100, Health(behind));
         Assert.Equal(100, Health(owner));
+    }
+
+    [Fact]
+    public void CounteredFireballHitsOnceOnItsWayBack()
+    {
+        GameObject warrior = Target("Warrior", new Vector3(0f, 0f, 4f), 180f, Holding("Warrior", "IsCountering", "Counter"));
+        Arena.Add<WarriorCounter>(warrior);
+        GameObject passer = Target("Passer", new Vector3(20f, 0f, 0f));
+        GameObject totem = FireTotem(Vector3.zero, "Nobody");
+        Run(0.1f);
+        warrior.GetComponent<Animator>().SetTrigger("IsCountering");
+        RunUntil(() => totem.GetComponent<FireTotem>().GetExpired(), 2f);
+        // The spent fireball lingers for its destroy delay; a unit walking into it is not hurt.
+        GameObject fireball = GameObject.Find("FireTotemSpell(Clone)");
+        Vector3 spent = fireball.transform.TransformPoint(fireball.GetComponent<SphereCollider>().center);
+        passer.transform.position = new Vector3(spent.x, 0f, spent.z);
+        Run(0.1f);
+        Assert.Equal(100, Health(passer));
+        Assert.Equal(100, Health(warrior));
     }
 }
