@@ -1,4 +1,4 @@
-// Jobs 8, 9, 10 and 12: the AI archer, alchemist, gargoyle and orge, each from its real start.
+// The AI archer, alchemist, gargoyle and orge, each from its real start.
 using UnityEngine;
 using Xunit;
 using static Prefabs;

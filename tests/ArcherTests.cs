@@ -1,4 +1,4 @@
-// Job 1: the local player's Archer, driven by the mouse through ArcherController.
+// The local player's Archer, driven by the mouse through ArcherController.
 using UnityEngine;
 using Xunit;
 using static Prefabs;

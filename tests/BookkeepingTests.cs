@@ -1,4 +1,4 @@
-// Jobs 7 and 13: the player's and the AI's bookkeeping.
+// The player's and the AI's bookkeeping.
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;

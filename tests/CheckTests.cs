@@ -1,4 +1,4 @@
-// Jobs 6 and 14: the dragon and its fire, and the other characters' parts the code consults.
+// The dragon and its fire, and the other characters' parts the code consults.
 using UnityEngine;
 using Xunit;
 using static Prefabs;

@@ -1,4 +1,4 @@
-// Jobs 3 and 11: the Joker, played with the mouse and by itself.
+// The Joker, played with the mouse and by itself.
 using UnityEngine;
 using Xunit;
 using static Prefabs;

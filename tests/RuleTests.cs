@@ -1,4 +1,4 @@
-// The rules the jobs rest on: wrap-around, once-only death, evolve and curse damage, stun and
+// The rules the characters share: wrap-around, once-only death, evolve and curse damage, stun and
 // tremble, venom by distance, and probabilities at their ends.
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Jobs 2, 4 and 5: the Huntress and her guards, the player Orge, and the cultist's totems.
+// The Huntress and her guards, the player Orge, and the cultist's totems.
 using UnityEngine;
 using Xunit;
 using static Prefabs;
