@@ -15,9 +15,9 @@ public class HuntressSummonBear : NetworkBehaviour
 
 	public override void PreStartClient()
 	{
-		this.audioSource = base.GetComponent<AudioSource>();
-		this.networkAnimator = base.GetComponent<NetworkAnimator>();
-		this.order = 0;
+		audioSource = GetComponent<AudioSource>();
+		networkAnimator = GetComponent<NetworkAnimator>();
+		order = 0;
 	}
 
 	public void SetSummonBear(float summonBearTm)
@@ -26,13 +26,13 @@ public class HuntressSummonBear : NetworkBehaviour
 		// ignored.
 		if (summonBearTm == 0f)
 		{
-			this.Animating();
+			Animating();
 		}
 	}
 
 	private void Animating()
 	{
-		this.networkAnimator.SetTrigger("IsBearSummoning");
+		networkAnimator.SetTrigger("IsBearSummoning");
 	}
 
 	/// <summary>
@@ -41,26 +41,26 @@ public class HuntressSummonBear : NetworkBehaviour
 	/// </summary>
 	private void SummonBear()
 	{
-		this.networkAnimator.animator.ResetTrigger("IsBearSummoning");
-		this.networkAnimator.animator.ResetTrigger("IsAttacking");
-		this.audioSource.clip = this.huntressSummonSound;
-		this.audioSource.Play();
-		if (base.isLocalPlayer)
+		networkAnimator.animator.ResetTrigger("IsBearSummoning");
+		networkAnimator.animator.ResetTrigger("IsAttacking");
+		audioSource.clip = huntressSummonSound;
+		audioSource.Play();
+		if (isLocalPlayer)
 		{
-			this.CmdSetSummonBear();
+			CmdSetSummonBear();
 		}
 	}
 
 	[Command]
 	private void CmdSetSummonBear()
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(this.bearInstance, base.transform.position, base.transform.rotation) as GameObject;
+		GameObject bearGuard = Instantiate(bearInstance, transform.position, transform.rotation) as GameObject;
 		// The owner is set before Spawn so the server instance knows it from the start.
-		gameObject.GetComponent<BearGuard>().SetOwner(base.transform.name);
-		NetworkServer.Spawn(gameObject);
+		bearGuard.GetComponent<BearGuard>().SetOwner(transform.name);
+		NetworkServer.Spawn(bearGuard);
 		// This sends a ClientRpc, so it must come after Spawn. The counter keeps names distinct,
 		// e.g. "HeroBearGuard0", then "HeroBearGuard1".
-		gameObject.GetComponent<BearGuard>().SetUniqueName(base.transform.name + "BearGuard" + this.order.ToString());
-		this.order++;
+		bearGuard.GetComponent<BearGuard>().SetUniqueName(transform.name + "BearGuard" + order.ToString());
+		order++;
 	}
 }

@@ -15,9 +15,9 @@ public class HuntressSummonPlant : NetworkBehaviour
 
 	public override void PreStartClient()
 	{
-		this.audioSource = base.GetComponent<AudioSource>();
-		this.networkAnimator = base.GetComponent<NetworkAnimator>();
-		this.order = 0;
+		audioSource = GetComponent<AudioSource>();
+		networkAnimator = GetComponent<NetworkAnimator>();
+		order = 0;
 	}
 
 	public void SetSummonPlant(float summonPlantTm)
@@ -26,13 +26,13 @@ public class HuntressSummonPlant : NetworkBehaviour
 		// ignored.
 		if (summonPlantTm == 0f)
 		{
-			this.Animating();
+			Animating();
 		}
 	}
 
 	private void Animating()
 	{
-		this.networkAnimator.SetTrigger("IsPlantSummoning");
+		networkAnimator.SetTrigger("IsPlantSummoning");
 	}
 
 	/// <summary>
@@ -41,26 +41,26 @@ public class HuntressSummonPlant : NetworkBehaviour
 	/// </summary>
 	private void SummonPlant()
 	{
-		this.networkAnimator.animator.ResetTrigger("IsPlantSummoning");
-		this.networkAnimator.animator.ResetTrigger("IsAttacking");
-		this.audioSource.clip = this.huntressSummonSound;
-		this.audioSource.Play();
-		if (base.isLocalPlayer)
+		networkAnimator.animator.ResetTrigger("IsPlantSummoning");
+		networkAnimator.animator.ResetTrigger("IsAttacking");
+		audioSource.clip = huntressSummonSound;
+		audioSource.Play();
+		if (isLocalPlayer)
 		{
-			this.CmdSetSummonPlant();
+			CmdSetSummonPlant();
 		}
 	}
 
 	[Command]
 	private void CmdSetSummonPlant()
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(this.plantInstance, base.transform.position, base.transform.rotation) as GameObject;
+		GameObject plantGuard = Instantiate(plantInstance, transform.position, transform.rotation) as GameObject;
 		// The owner is set before Spawn so the server instance knows it from the start.
-		gameObject.GetComponent<PlantGuard>().SetOwner(base.transform.name);
-		NetworkServer.Spawn(gameObject);
+		plantGuard.GetComponent<PlantGuard>().SetOwner(transform.name);
+		NetworkServer.Spawn(plantGuard);
 		// This sends a ClientRpc, so it must come after Spawn. The counter keeps names distinct,
 		// e.g. "HeroPlantGuard0", then "HeroPlantGuard1".
-		gameObject.GetComponent<PlantGuard>().SetUniqueName(base.transform.name + "PlantGuard" + this.order.ToString());
-		this.order++;
+		plantGuard.GetComponent<PlantGuard>().SetUniqueName(transform.name + "PlantGuard" + order.ToString());
+		order++;
 	}
 }

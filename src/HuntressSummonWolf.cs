@@ -15,9 +15,9 @@ public class HuntressSummonWolf : NetworkBehaviour
 
 	public override void PreStartClient()
 	{
-		this.audioSource = base.GetComponent<AudioSource>();
-		this.networkAnimator = base.GetComponent<NetworkAnimator>();
-		this.order = 0;
+		audioSource = GetComponent<AudioSource>();
+		networkAnimator = GetComponent<NetworkAnimator>();
+		order = 0;
 	}
 
 	public void SetSummonWolf(float summonWolfTm)
@@ -26,13 +26,13 @@ public class HuntressSummonWolf : NetworkBehaviour
 		// ignored.
 		if (summonWolfTm == 0f)
 		{
-			this.Animating();
+			Animating();
 		}
 	}
 
 	private void Animating()
 	{
-		this.networkAnimator.SetTrigger("IsWolfSummoning");
+		networkAnimator.SetTrigger("IsWolfSummoning");
 	}
 
 	/// <summary>
@@ -41,26 +41,26 @@ public class HuntressSummonWolf : NetworkBehaviour
 	/// </summary>
 	private void SummonWolf()
 	{
-		this.networkAnimator.animator.ResetTrigger("IsWolfSummoning");
-		this.networkAnimator.animator.ResetTrigger("IsAttacking");
-		this.audioSource.clip = this.huntressSummonSound;
-		this.audioSource.Play();
-		if (base.isLocalPlayer)
+		networkAnimator.animator.ResetTrigger("IsWolfSummoning");
+		networkAnimator.animator.ResetTrigger("IsAttacking");
+		audioSource.clip = huntressSummonSound;
+		audioSource.Play();
+		if (isLocalPlayer)
 		{
-			this.CmdSetSummonWolf();
+			CmdSetSummonWolf();
 		}
 	}
 
 	[Command]
 	private void CmdSetSummonWolf()
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(this.wolfInstance, base.transform.position, base.transform.rotation) as GameObject;
+		GameObject wolfGuard = Instantiate(wolfInstance, transform.position, transform.rotation) as GameObject;
 		// The owner is set before Spawn so the server instance knows it from the start.
-		gameObject.GetComponent<WolfGuard>().SetOwner(base.transform.name);
-		NetworkServer.Spawn(gameObject);
+		wolfGuard.GetComponent<WolfGuard>().SetOwner(transform.name);
+		NetworkServer.Spawn(wolfGuard);
 		// This sends a ClientRpc, so it must come after Spawn. The counter keeps names distinct,
 		// e.g. "HeroWolfGuard0", then "HeroWolfGuard1".
-		gameObject.GetComponent<WolfGuard>().SetUniqueName(base.transform.name + "WolfGuard" + this.order.ToString());
-		this.order++;
+		wolfGuard.GetComponent<WolfGuard>().SetUniqueName(transform.name + "WolfGuard" + order.ToString());
+		order++;
 	}
 }

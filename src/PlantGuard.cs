@@ -44,20 +44,20 @@ public class PlantGuard : NetworkBehaviour
 
 	public override void PreStartClient()
 	{
-		this.audioSource = base.GetComponent<AudioSource>();
-		this.networkAnimator = base.GetComponent<NetworkAnimator>();
-		this.navMeshAgent = base.GetComponent<NavMeshAgent>();
-		this.defaultSpeed = this.navMeshAgent.speed;
+		audioSource = GetComponent<AudioSource>();
+		networkAnimator = GetComponent<NetworkAnimator>();
+		navMeshAgent = GetComponent<NavMeshAgent>();
+		defaultSpeed = navMeshAgent.speed;
 		// One unit of life, so a single SetExpired(1) kills the guard. At zero or below it counts
 		// as dead.
-		this.expireCount = 1;
-		this.isNavMeshAgentStoped = false;
-		this.isTargetLocked = false;
-		if (base.isServer)
+		expireCount = 1;
+		isNavMeshAgentStoped = false;
+		isTargetLocked = false;
+		if (isServer)
 		{
 			// The lifetime timer runs only on the server; when it fires it expires the guard
 			// through SetExpired.
-			base.Invoke("PlantGuardLifeOut", this.lifeTime);
+			Invoke("PlantGuardLifeOut", lifeTime);
 		}
 	}
 
@@ -69,36 +69,36 @@ public class PlantGuard : NetworkBehaviour
 			return;
 		}
 		// Slows the agent while the Attack state plays and restores it afterwards.
-		this.SetMotionAttack(this.CheckCurrentAnimatorState("Attack"));
-		if (this.isTargetLocked)
+		SetMotionAttack(CheckCurrentAnimatorState("Attack"));
+		if (isTargetLocked)
 		{
-			this.StopNavMeshAgent();
+			StopNavMeshAgent();
 		}
 		else
 		{
-			this.ResumeNavMeshAgent();
+			ResumeNavMeshAgent();
 		}
 		// A dead guard still gets its stop and speed updated above, but it no longer chases or
 		// animates movement.
-		if (this.expireCount <= 0)
+		if (expireCount <= 0)
 		{
 			return;
 		}
 		// A dead target is dropped; the agent keeps its last destination.
-		if (this.playerSpotEffect != null && this.playerSpotEffect.CheckDead())
+		if (playerSpotEffect != null && playerSpotEffect.CheckDead())
 		{
-			this.playerSpot = null;
+			playerSpot = null;
 		}
-		else if (this.aiSpotEffect != null && this.aiSpotEffect.CheckDead())
+		else if (aiSpotEffect != null && aiSpotEffect.CheckDead())
 		{
-			this.playerSpot = null;
+			playerSpot = null;
 		}
-		else if (this.playerSpot != null)
+		else if (playerSpot != null)
 		{
-			this.navMeshAgent.SetDestination(this.playerSpot.transform.position);
+			navMeshAgent.SetDestination(playerSpot.transform.position);
 		}
-		bool isMove = this.navMeshAgent.remainingDistance > this.navMeshAgent.stoppingDistance && !this.isNavMeshAgentStoped;
-		this.Animating(isMove);
+		bool isMove = navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance && !isNavMeshAgentStoped;
+		Animating(isMove);
 	}
 
 	private void OnTriggerStay(Collider other)
@@ -108,91 +108,91 @@ public class PlantGuard : NetworkBehaviour
 	public void SetSpot(GameObject spotGO)
 	{
 		// The owner is recognised by GameObject name only, so the owner's name must stay unique.
-		if (spotGO.name == this.owner)
+		if (spotGO.name == owner)
 		{
 			return;
 		}
-		PlayerEffect component = spotGO.GetComponent<PlayerEffect>();
-		AIEffect component2 = spotGO.GetComponent<AIEffect>();
-		if (component != null && component.CheckDead())
+		PlayerEffect spotEffect = spotGO.GetComponent<PlayerEffect>();
+		AIEffect aSpotEffect = spotGO.GetComponent<AIEffect>();
+		if (spotEffect != null && spotEffect.CheckDead())
 		{
 			return;
 		}
-		if (component2 != null && component2.CheckDead())
+		if (aSpotEffect != null && aSpotEffect.CheckDead())
 		{
 			return;
 		}
 		// Switches only to a strictly closer target. Squared distances avoid a square root.
-		if (this.playerSpot != spotGO && (this.playerSpot == null || (spotGO.transform.position - base.transform.position).sqrMagnitude < (this.playerSpot.transform.position - base.transform.position).sqrMagnitude))
+		if (playerSpot != spotGO && (playerSpot == null || (spotGO.transform.position - transform.position).sqrMagnitude < (playerSpot.transform.position - transform.position).sqrMagnitude))
 		{
-			this.playerSpot = spotGO;
-			this.playerSpotEffect = component;
-			this.aiSpotEffect = component2;
+			playerSpot = spotGO;
+			playerSpotEffect = spotEffect;
+			aiSpotEffect = aSpotEffect;
 		}
 	}
 
 	public void SetAttack(GameObject attackGO)
 	{
-		if (attackGO.name == this.owner)
+		if (attackGO.name == owner)
 		{
 			return;
 		}
 		// Only the current chase target is attacked. CheckLock polling is started once and cancels
 		// itself.
-		if (attackGO == this.playerSpot)
+		if (attackGO == playerSpot)
 		{
-			if (!base.IsInvoking("CheckLock"))
+			if (!IsInvoking("CheckLock"))
 			{
-				base.InvokeRepeating("CheckLock", 0f, this.lockCheckInterval);
+				InvokeRepeating("CheckLock", 0f, lockCheckInterval);
 			}
 			// Attacks start only from Idle or Move, so a swing in progress is not restarted.
-			if (this.CheckCurrentAnimatorState("Idle") || this.CheckCurrentAnimatorState("Move"))
+			if (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"))
 			{
-				Vector3 v = attackGO.transform.position - base.transform.position;
-				base.transform.rotation = Quaternion.LookRotation(v);
-				this.AnimatingAttack();
-				this.SetMotionAttack(true);
+				Vector3 dir = attackGO.transform.position - transform.position;
+				transform.rotation = Quaternion.LookRotation(dir);
+				AnimatingAttack();
+				SetMotionAttack(true);
 			}
 		}
 	}
 
 	public void SetIdle(GameObject exitGO)
 	{
-		if (exitGO == this.playerSpot)
+		if (exitGO == playerSpot)
 		{
-			this.playerSpot = null;
+			playerSpot = null;
 		}
 	}
 
 	public void SetOwner(string name)
 	{
-		this.owner = name;
+		owner = name;
 	}
 
 	public string GetOwner()
 	{
-		return this.owner;
+		return owner;
 	}
 
 	public void SetExpired(int count)
 	{
 		// Further calls after death are ignored, so the death RPC and the Dying trigger fire only
 		// once.
-		if (this.expireCount <= 0)
+		if (expireCount <= 0)
 		{
 			return;
 		}
-		this.expireCount -= count;
-		if (this.expireCount <= 0)
+		expireCount -= count;
+		if (expireCount <= 0)
 		{
-			this.RpcPlantGuardExpired();
-			this.AnimatingDie();
+			RpcPlantGuardExpired();
+			AnimatingDie();
 		}
 	}
 
 	public bool GetExpired()
 	{
-		return this.expireCount <= 0;
+		return expireCount <= 0;
 	}
 
 	[ClientRpc]
@@ -201,27 +201,27 @@ public class PlantGuard : NetworkBehaviour
 		// Runs on every client, including the host. It turns off collision and navigation, plays
 		// the death sound after 0.1 s, stops the lifetime timer so it cannot expire again, and
 		// destroys the guard after destroyDelay.
-		base.GetComponent<CapsuleCollider>().enabled = false;
-		base.GetComponent<Rigidbody>().detectCollisions = false;
-		base.GetComponent<Rigidbody>().isKinematic = true;
-		this.StopNavMeshAgent();
-		base.GetComponent<NavMeshAgent>().enabled = false;
-		if (base.IsInvoking("DieSound"))
+		GetComponent<CapsuleCollider>().enabled = false;
+		GetComponent<Rigidbody>().detectCollisions = false;
+		GetComponent<Rigidbody>().isKinematic = true;
+		StopNavMeshAgent();
+		GetComponent<NavMeshAgent>().enabled = false;
+		if (IsInvoking("DieSound"))
 		{
-			base.CancelInvoke("DieSound");
+			CancelInvoke("DieSound");
 		}
-		base.Invoke("DieSound", 0.1f);
-		if (base.IsInvoking("PlantGuardLifeOut"))
+		Invoke("DieSound", 0.1f);
+		if (IsInvoking("PlantGuardLifeOut"))
 		{
-			base.CancelInvoke("PlantGuardLifeOut");
+			CancelInvoke("PlantGuardLifeOut");
 		}
-		UnityEngine.Object.Destroy(base.gameObject, this.destroyDelay);
+		Destroy(gameObject, destroyDelay);
 	}
 
 	private void DieSound()
 	{
-		this.audioSource.clip = this.plantGuardDieSound;
-		this.audioSource.Play();
+		audioSource.clip = plantGuardDieSound;
+		audioSource.Play();
 	}
 
 	/// <summary>
@@ -229,56 +229,56 @@ public class PlantGuard : NetworkBehaviour
 	/// </summary>
 	private void PlantGuardHit()
 	{
-		this.networkAnimator.animator.ResetTrigger("IsAttacking");
-		if (this.expireCount <= 0)
+		networkAnimator.animator.ResetTrigger("IsAttacking");
+		if (expireCount <= 0)
 		{
 			return;
 		}
-		this.audioSource.clip = this.plantGuardAttackSound;
-		this.audioSource.Play();
-		if (!base.isServer)
+		audioSource.clip = plantGuardAttackSound;
+		audioSource.Play();
+		if (!isServer)
 		{
 			return;
 		}
-		Collider[] array = Physics.OverlapSphere(base.transform.position, this.attackRadius);
-		for (int i = 0; i < array.Length; i++)
+		Collider[] cols = Physics.OverlapSphere(transform.position, attackRadius);
+		for (int i = 0; i < cols.Length; i++)
 		{
-			if (!(array[i].gameObject == base.gameObject) && !(array[i].gameObject.name == this.owner))
+			if (cols[i].gameObject != gameObject && cols[i].gameObject.name != owner)
 			{
-				Vector3 v = array[i].transform.position - base.transform.position;
+				Vector3 dir = cols[i].transform.position - transform.position;
 				// Cone check: with attackAngle 90, targets within 45° either side of forward are
 				// hit.
-				if (Vector3.Angle(base.transform.forward, v) < this.attackAngle / 2f && array[i].CompareTag("Player"))
+				if (Vector3.Angle(transform.forward, dir) < attackAngle / 2f && cols[i].CompareTag("Player"))
 				{
-					GargoyleCure component = array[i].GetComponent<GargoyleCure>();
-					AIGargoyleCure component2 = array[i].GetComponent<AIGargoyleCure>();
+					GargoyleCure gargoyleCure = cols[i].GetComponent<GargoyleCure>();
+					AIGargoyleCure aiGargoyleCure = cols[i].GetComponent<AIGargoyleCure>();
 					// A target is skipped when either cure component reports true.
-					if ((!(component != null) || !component.CheckCure()) && (!(component2 != null) || !component2.CheckCure()))
+					if ((gargoyleCure == null || !gargoyleCure.CheckCure()) && (aiGargoyleCure == null || !aiGargoyleCure.CheckCure()))
 					{
-						PlayerHealth component3 = array[i].GetComponent<PlayerHealth>();
-						AIHealth component4 = array[i].GetComponent<AIHealth>();
-						int num = this.attackDamage;
-						GargoyleEvolve component5 = array[i].GetComponent<GargoyleEvolve>();
-						AIGargoyleEvolve component6 = array[i].GetComponent<AIGargoyleEvolve>();
-						if (component5 != null)
+						PlayerHealth mHealth = cols[i].GetComponent<PlayerHealth>();
+						AIHealth aHealth = cols[i].GetComponent<AIHealth>();
+						int damage = attackDamage;
+						GargoyleEvolve gEvolve = cols[i].GetComponent<GargoyleEvolve>();
+						AIGargoyleEvolve aiGEvolve = cols[i].GetComponent<AIGargoyleEvolve>();
+						if (gEvolve != null)
 						{
-							num = component5.CheckGetEvolveDamage(true, this.attackDamage);
+							damage = gEvolve.CheckGetEvolveDamage(true, attackDamage);
 						}
-						else if (component6 != null)
+						else if (aiGEvolve != null)
 						{
-							num = component6.CheckGetEvolveDamage(true, this.attackDamage);
+							damage = aiGEvolve.CheckGetEvolveDamage(true, attackDamage);
 						}
 						// A TakeDamage result of true credits the kill to the owner.
-						if (component3 != null && component3.TakeDamage(num))
+						if (mHealth != null && mHealth.TakeDamage(damage))
 						{
-							this.CheckAddKill();
+							CheckAddKill();
 						}
-						else if (component4 != null && component4.TakeDamage(num))
+						else if (aHealth != null && aHealth.TakeDamage(damage))
 						{
-							this.CheckAddKill();
+							CheckAddKill();
 						}
 						// Clients locate the target by name, so names must match across peers.
-						this.RpcPlantGuardHit(array[i].name);
+						RpcPlantGuardHit(cols[i].name);
 					}
 				}
 			}
@@ -288,45 +288,45 @@ public class PlantGuard : NetworkBehaviour
 	[ClientRpc]
 	private void RpcPlantGuardHit(string name)
 	{
-		GameObject gameObject = GameObject.Find(name);
-		if (gameObject == null)
+		GameObject spotGO = GameObject.Find(name);
+		if (spotGO == null)
 		{
 			return;
 		}
-		PlayerHealth component = gameObject.GetComponent<PlayerHealth>();
-		AIHealth component2 = gameObject.GetComponent<AIHealth>();
-		if (component != null)
+		PlayerHealth mHealth = spotGO.GetComponent<PlayerHealth>();
+		AIHealth aHealth = spotGO.GetComponent<AIHealth>();
+		if (mHealth != null)
 		{
-			component.PlayHitSound();
+			mHealth.PlayHitSound();
 		}
-		else if (component2 != null)
+		else if (aHealth != null)
 		{
-			component2.PlayHitSound();
+			aHealth.PlayHitSound();
 		}
 	}
 
 	private void CheckLock()
 	{
-		if (this.playerSpot == null)
+		if (playerSpot == null)
 		{
-			this.isTargetLocked = false;
-			if (base.IsInvoking("CheckLock"))
+			isTargetLocked = false;
+			if (IsInvoking("CheckLock"))
 			{
-				base.CancelInvoke("CheckLock");
+				CancelInvoke("CheckLock");
 			}
 			return;
 		}
 		// Inside attackRadius the guard locks in place; outside it unlocks and stops polling.
-		if ((this.playerSpot.transform.position - base.transform.position).sqrMagnitude < this.attackRadius * this.attackRadius)
+		if ((playerSpot.transform.position - transform.position).sqrMagnitude < attackRadius * attackRadius)
 		{
-			this.isTargetLocked = true;
+			isTargetLocked = true;
 		}
 		else
 		{
-			this.isTargetLocked = false;
-			if (base.IsInvoking("CheckLock"))
+			isTargetLocked = false;
+			if (IsInvoking("CheckLock"))
 			{
-				base.CancelInvoke("CheckLock");
+				CancelInvoke("CheckLock");
 			}
 		}
 	}
@@ -334,35 +334,35 @@ public class PlantGuard : NetworkBehaviour
 	private void CheckAddKill()
 	{
 		// An owner that is gone gets no kill; one that is found must carry PlayerScore or AIScore.
-		if (this.owner != string.Empty)
+		if (owner != string.Empty)
 		{
-			GameObject gameObject = GameObject.Find(this.owner);
-			if (gameObject == null)
+			GameObject go = GameObject.Find(owner);
+			if (go == null)
 			{
 				return;
 			}
-			PlayerScore component = gameObject.GetComponent<PlayerScore>();
-			AIScore component2 = gameObject.GetComponent<AIScore>();
-			if (component != null)
+			PlayerScore pScore = go.GetComponent<PlayerScore>();
+			AIScore aiScore = go.GetComponent<AIScore>();
+			if (pScore != null)
 			{
-				component.AddKill();
+				pScore.AddKill();
 			}
 			else
 			{
-				component2.AddKill();
+				aiScore.AddKill();
 			}
 		}
 	}
 
 	public void SetUniqueName(string name)
 	{
-		this.RpcSetUniqueName(name);
+		RpcSetUniqueName(name);
 	}
 
 	[ClientRpc]
 	private void RpcSetUniqueName(string name)
 	{
-		base.transform.name = name;
+		transform.name = name;
 	}
 
 	private void SetMotionAttack(bool isAttack)
@@ -371,60 +371,60 @@ public class PlantGuard : NetworkBehaviour
 		{
 			// A speed of 1 marks the slowed state, so only the default speed is swapped out and
 			// restored.
-			if (this.navMeshAgent.speed == this.defaultSpeed)
+			if (navMeshAgent.speed == defaultSpeed)
 			{
-				this.navMeshAgent.speed = 1f;
+				navMeshAgent.speed = 1f;
 			}
 		}
-		else if (this.navMeshAgent.speed == 1f)
+		else if (navMeshAgent.speed == 1f)
 		{
-			this.navMeshAgent.speed = this.defaultSpeed;
+			navMeshAgent.speed = defaultSpeed;
 		}
 	}
 
 	private bool CheckCurrentAnimatorState(string name)
 	{
 		// Only animator layer 0 is checked.
-		return this.networkAnimator.animator.GetCurrentAnimatorStateInfo(0).IsName(name);
+		return networkAnimator.animator.GetCurrentAnimatorStateInfo(0).IsName(name);
 	}
 
 	private void StopNavMeshAgent()
 	{
 		// The flag stops Stop() from being called every frame. The agent must be enabled and the
 		// object active.
-		if (!this.isNavMeshAgentStoped && this.navMeshAgent.enabled && base.gameObject.activeSelf)
+		if (!isNavMeshAgentStoped && navMeshAgent.enabled && gameObject.activeSelf)
 		{
-			this.navMeshAgent.Stop();
-			this.isNavMeshAgentStoped = true;
+			navMeshAgent.Stop();
+			isNavMeshAgentStoped = true;
 		}
 	}
 
 	private void ResumeNavMeshAgent()
 	{
-		if (this.isNavMeshAgentStoped && this.navMeshAgent.enabled && base.gameObject.activeSelf)
+		if (isNavMeshAgentStoped && navMeshAgent.enabled && gameObject.activeSelf)
 		{
-			this.navMeshAgent.Resume();
-			this.isNavMeshAgentStoped = false;
+			navMeshAgent.Resume();
+			isNavMeshAgentStoped = false;
 		}
 	}
 
 	private void Animating(bool isMove)
 	{
-		this.networkAnimator.animator.SetBool("IsMoving", isMove);
+		networkAnimator.animator.SetBool("IsMoving", isMove);
 	}
 
 	private void AnimatingAttack()
 	{
-		this.networkAnimator.SetTrigger("IsAttacking");
+		networkAnimator.SetTrigger("IsAttacking");
 	}
 
 	private void AnimatingDie()
 	{
-		this.networkAnimator.SetTrigger("IsDying");
+		networkAnimator.SetTrigger("IsDying");
 	}
 
 	private void PlantGuardLifeOut()
 	{
-		this.SetExpired(1);
+		SetExpired(1);
 	}
 }

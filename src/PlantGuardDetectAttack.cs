@@ -7,7 +7,7 @@ public class PlantGuardDetectAttack : NetworkBehaviour
 
 	private void Start()
 	{
-		this.plantGuard = base.GetComponentInParent<PlantGuard>();
+		plantGuard = GetComponentInParent<PlantGuard>();
 	}
 
 	[ServerCallback]
@@ -25,7 +25,7 @@ public class PlantGuardDetectAttack : NetworkBehaviour
 		}
 		if (other.CompareTag("Player"))
 		{
-			this.plantGuard.SetAttack(other.gameObject);
+			plantGuard.SetAttack(other.gameObject);
 		}
 	}
 }

@@ -7,7 +7,7 @@ public class PlantGuardSpot : NetworkBehaviour
 
 	private void Start()
 	{
-		this.plantGuard = base.GetComponentInParent<PlantGuard>();
+		plantGuard = GetComponentInParent<PlantGuard>();
 	}
 
 	[ServerCallback]
@@ -25,7 +25,7 @@ public class PlantGuardSpot : NetworkBehaviour
 		// continuously.
 		if (other.CompareTag("Player"))
 		{
-			this.plantGuard.SetSpot(other.gameObject);
+			plantGuard.SetSpot(other.gameObject);
 		}
 	}
 
@@ -43,7 +43,7 @@ public class PlantGuardSpot : NetworkBehaviour
 		// Leaving clears the chase only when the leaving player was the current target.
 		if (other.CompareTag("Player"))
 		{
-			this.plantGuard.SetIdle(other.gameObject);
+			plantGuard.SetIdle(other.gameObject);
 		}
 	}
 }
