@@ -201,9 +201,9 @@ public class AIJokerAttack : NetworkBehaviour
 	{
 		/* Create BounceBall */
 		GameObject bounceObject = Instantiate (bounceBall, shootPoint.position, shootPoint.rotation) as GameObject;
-		BounceBall ballObje = bounceObject.GetComponent<BounceBall> ();
+		BounceBall bounceBallScript = bounceObject.GetComponent<BounceBall> ();
 		// The owner is set before Spawn, while the ball exists only on the server.
-		ballObje.SetBounceBallOwner (transform.name);
+		bounceBallScript.SetBounceBallOwner (transform.name);
 		NetworkServer.Spawn (bounceObject);
 	}
 

@@ -65,7 +65,7 @@ public class HuntressController : NetworkBehaviour
 
         // Setting vector value, Track point of player look direction rotation
         Vector3 playerToTouch = Vector3.zero;
-        bool isRayHit = false;      // Check player touch a ground of layer mask
+        bool isMove = false;        // Player moves toward the touch point
         bool isAttacking = false;   // Player attack to monster
         int slot = playerSkill.GetSkillSlot();
 
@@ -112,7 +112,7 @@ public class HuntressController : NetworkBehaviour
             playerToTouch = CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move") ? distance : playerToTouch;
 
             // Move and Attack is one for each, so both dont work on same time
-            isRayHit = distance.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius && !isPreSkill && !isTargetTouch &&
+            isMove = distance.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius && !isPreSkill && !isTargetTouch &&
                 (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"));
 
             // Player hold the Pre-Skill event slot
@@ -125,7 +125,7 @@ public class HuntressController : NetworkBehaviour
             isPreSkill = skillTimer != 0f ? isPreSkill : false;
             isTargetTouch = skillTimer != 0f ? isTargetTouch : false;
             // Movement is held back for the first 0.3 s after a cast.
-            isRayHit = skillTimer < 0.3f ? false : isRayHit;
+            isMove = skillTimer < 0.3f ? false : isMove;
         }
         else if (Input.GetMouseButtonUp(0))
         {
@@ -145,7 +145,7 @@ public class HuntressController : NetworkBehaviour
         }
 
         // Animator motion control
-        playerMotion.SetMotion(isRayHit, playerToTouch);
+        playerMotion.SetMotion(isMove, playerToTouch);
         huntressAttack.SetAttack(isAttacking);
 
         // Skill animation properties, based local player slot type

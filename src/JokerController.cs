@@ -63,8 +63,8 @@ public class JokerController : NetworkBehaviour
         Vector3 dir = Vector3.zero;
         bool setMove = false;
         bool setAttack = false;
-        bool setDup = false;
-        bool setTele = false;
+        bool setDirGuide = false;
+        bool setLocGuide = false;
 
         int skillSlot = playerSkill.GetSkillSlot();
         skillTimer += Time.deltaTime;
@@ -133,12 +133,12 @@ public class JokerController : NetworkBehaviour
 
             // Pre-skill directional skill holding with a push-away drag
             // Only Teleporter(Legendary Class)
-            setDup = skillSlot == 1 && !playerEffect.CheckTremble() && isPreSkill &&
+            setDirGuide = skillSlot == 1 && !playerEffect.CheckTremble() && isPreSkill &&
                      vec.sqrMagnitude >= preSkillDragLength * preSkillDragLength &&
                      CheckCurrentAnimatorState("Idle");
             // Pre-skill ranged attack skill holding with a push-away drag
             // Only Pet Caster(Legendary Class)
-            setTele = skillSlot == 2 && !playerEffect.CheckTremble() && isPreSkill &&
+            setLocGuide = skillSlot == 2 && !playerEffect.CheckTremble() && isPreSkill &&
                       vec.sqrMagnitude >= preSkillDragLength * preSkillDragLength &&
                       CheckCurrentAnimatorState("Idle");
         }
@@ -203,18 +203,18 @@ public class JokerController : NetworkBehaviour
         }
 
         // Directional guider
-        if (setDup && dirGuideParticleSystem.isStopped)
+        if (setDirGuide && dirGuideParticleSystem.isStopped)
         {
             // Starts the guide only when it is stopped, so Play is not called every frame.
             dirGuideParticleSystem.Play();
         }
-        else if (!setDup && dirGuideParticleSystem.isPlaying)
+        else if (!setDirGuide && dirGuideParticleSystem.isPlaying)
         {
             dirGuideParticleSystem.Stop();
             dirGuideParticleSystem.Clear();
         }
         // Location guider
-        if (setTele)
+        if (setLocGuide)
         {
             if (locGuideParticleSystem.isStopped)
                 locGuideParticleSystem.Play();
