@@ -28,11 +28,11 @@ public class AISkill : NetworkBehaviour
 
     public void ChangeSkill()
     {
-        int _skillSlot = skillSlot;
-        _skillSlot += 1;
+        int newSkillSlot = skillSlot;
+        newSkillSlot += 1;
         // Wraps round. With skillMaxSlot 3, slot 2 becomes 0. skillMaxSlot must be above zero, and
         // must not exceed the array length, because skillSlot indexes arcaneCircleEffects.
-        skillSlot = _skillSlot % skillMaxSlot;
+        skillSlot = newSkillSlot % skillMaxSlot;
     }
 
     void OnSkillChanged(int slot)
