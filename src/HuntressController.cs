@@ -116,7 +116,7 @@ public class HuntressController : NetworkBehaviour
                 (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"));
 
             // Player hold the Pre-Skill event slot
-            holdTimer = isPreSkill ? holdTimer += Time.deltaTime : 0f;
+            holdTimer = isPreSkill ? holdTimer + Time.deltaTime : 0f;
 
             // When player hold the skill event slot for a few seconds at still state and not tremble state
             skillTimer = !playerEffect.CheckTremble() && holdTimer >= preSkillHoldInterval && CheckCurrentAnimatorState("Idle") ?
